@@ -1,8 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
 using NextUI.Blazor.Services;
 using NextUI.Core.Services;
 using NextUI.Core.Sync;
 using NextUI.Modules.Notes.Models;
-using Microsoft.Extensions.DependencyInjection;
 using static NextUI.Modules.Notes.Components.Pages.NotesPageModel;
 
 namespace NextUI.Modules.Notes.Tests;
