@@ -17,6 +17,7 @@ public sealed class NextUILocalizer : INextUILocalizer
 
     public static Task PreloadAsync(params string[] cultures)
     {
+        // A lookup reads and caches every file on the culture's fallback path; the key is not needed.
         foreach (var provider in _providers)
             foreach (var culture in cultures)
                 provider.Find(culture, string.Empty);
