@@ -90,6 +90,12 @@ public class NotesPageModelTests
 
         Assert.Equal("Plan for today", model.GetDisplayTitle(Assert.Single(model.VisibleNotes)));
         Assert.Equal("The clipboard holds no text.", StatusMessage);
+
+        // Pasting while a note is open for editing adds a note and leaves the edited one alone.
+        model.OpenEditDialog(model.VisibleNotes[0].Id);
+        _host.Clipboard.Text = "Second";
+        await model.HandlePasteNoteAsync();
+        Assert.Equal(["Second", "Plan for today"], model.VisibleNotes.Select(model.GetDisplayTitle));
     }
 
     [Fact]

@@ -251,7 +251,7 @@ public sealed class NotesPageModel : SxPageModel
             return;
         }
 
-        var noteId = await SaveNoteAsync(string.Empty, content);
+        var noteId = await SaveNoteAsync(string.Empty, content, fromEditor: false);
         await RefreshNotesAsync();
         var createdNote = VisibleNotes.FirstOrDefault(x => string.Equals(x.Id, noteId, StringComparison.Ordinal));
 
@@ -346,7 +346,7 @@ public sealed class NotesPageModel : SxPageModel
 
         // The dialog stays open and switches to view mode on the saved note, which is looked up
         // again after the refresh has loaded it.
-        var noteId = await SaveNoteAsync(EditorTitle, EditorContent);
+        var noteId = await SaveNoteAsync(EditorTitle, EditorContent, fromEditor: true);
         await RefreshNotesAsync();
         OpenViewDialog(noteId);
     }
@@ -431,14 +431,14 @@ public sealed class NotesPageModel : SxPageModel
 
     public sealed record NoteSummary(string Id, string Title);
 
-    private async Task<string> SaveNoteAsync(string? title, string? content)
+    private async Task<string> SaveNoteAsync(string? title, string? content, bool fromEditor)
     {
         if (_store is null)
             throw new InvalidOperationException("Notes store is not ready.");
 
-        // Only an edit-mode dialog with an active id updates a stored note; every other call,
-        // including paste, creates a new note.
-        if (IsEditingNote && !string.IsNullOrWhiteSpace(_activeNoteId))
+        // Only the editor of an edit-mode dialog with an active id updates a stored note; every
+        // other call, including paste while that dialog is open, creates a new note.
+        if (fromEditor && IsEditingNote && !string.IsNullOrWhiteSpace(_activeNoteId))
         {
             var existing = await _store.GetAsync(_activeNoteId);
             if (existing is null)
